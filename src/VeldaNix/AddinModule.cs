@@ -53,6 +53,8 @@ namespace VeldaNix
     /// </summary>
     public AddinModule()
     {
+      InitializeComponent();
+
       // Add-in Express events
       this.AfterAddinInitialize += new System.EventHandler(this.AddinModule_AfterAddinInitialize);
     }
@@ -119,6 +121,40 @@ namespace VeldaNix
     #region " My Module Code"
     
     #region "Events Operation"
+    private void AddinModule_AfterAddinInitialize(object sender, EventArgs e)
+    {
+      objBAL = new clsBAL();
+      lstMail = new System.Collections.Generic.List<clsMail>();
+      objConfigParams = GetConfigParms();
+
+      app = (Microsoft.Office.Interop.Outlook.Application)HostApplication;
+      exp = app.ActiveExplorer();
+
+      Microsoft.Office.Core.CommandBar standardBar = exp.CommandBars["standard"];
+      AddCandidateButton = AddButton(standardBar, "Add/Update Candidate", candidateButton_Click);
+      AddEmployerContactButton = AddButton(standardBar, "Add/Update Employer Contact", employerContactButton_Click);
+      UnsubscribeButton = AddButton(standardBar, "Unsubscribe", unsubscribeButton_Click);
+      ConfigurationButton = AddButton(standardBar, "Configuration", configrationsButton_Click);
+
+      app.NewMailEx += new Microsoft.Office.Interop.Outlook.ApplicationEvents_11_NewMailExEventHandler(app_NewMailEx);
+      app.AdvancedSearchComplete += new Microsoft.Office.Interop.Outlook.ApplicationEvents_11_AdvancedSearchCompleteEventHandler(Application_AdvancedSearchComplete);
+      exp.SelectionChange += new Microsoft.Office.Interop.Outlook.ExplorerEvents_10_SelectionChangeEventHandler(exp_SelectionChange);
+
+      objBAL.WriteToLog(DateTime.Now.ToString() + " : Add-in initialized, " + objConfigParams.Count + " configuration(s) read");
+    }
+
+    private Microsoft.Office.Core.CommandBarButton AddButton(Microsoft.Office.Core.CommandBar commandBar, string caption,
+      Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler clickHandler)
+    {
+      // The Tag is what ButtonsEnable's FindControl looks for.
+      Microsoft.Office.Core.CommandBarButton btn = (Microsoft.Office.Core.CommandBarButton)
+            commandBar.Controls.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing, true);
+      btn.Caption = caption;
+      btn.Tag = caption;
+      btn.Click += clickHandler;
+      return btn;
+    }
+
     void exp_SelectionChange()
     {
       try
