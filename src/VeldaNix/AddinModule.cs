@@ -216,7 +216,7 @@ namespace VeldaNix
         
         //If mail is from Exchange server
         if (mail.SenderEmailAddress.StartsWith("/O"))
-          senderEmail = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.EntryID).GetExchangeUser())).PrimarySmtpAddress;
+          senderEmail = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
         else
           senderEmail = mail.SenderEmailAddress;
 
@@ -348,7 +348,7 @@ namespace VeldaNix
             string sender = string.Empty;
             //If mail is from Exchange server
             if (mailItem.SenderEmailAddress.StartsWith("/O"))
-              sender = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mailItem.EntryID).GetExchangeUser())).PrimarySmtpAddress;
+              sender = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mailItem.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
             else
               sender = mailItem.SenderEmailAddress;
 
@@ -727,7 +727,7 @@ namespace VeldaNix
           //Check whether mail is from Exchange server
           string senderMailID = string.Empty;
           if (mItem.SenderEmailAddress.StartsWith("/O"))
-            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mItem.EntryID).GetExchangeUser())).PrimarySmtpAddress;
+            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mItem.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
           else
             senderMailID = mItem.SenderEmailAddress;
 
@@ -894,14 +894,14 @@ namespace VeldaNix
         //Checked for below for if, is last entered one
         if((mail.Body != null) && (((Microsoft.Office.Interop.Outlook.MAPIFolder)mail.Parent).Name != "Sent Items") &&
            (((Microsoft.Office.Interop.Outlook.MAPIFolder)mail.Parent).Name != "Junk E-mail") &&
-           ((mail.Categories == null) && ((gServerStatus == 0) && (gReceivedTime.ToString() != mail.ReceivedTime.ToString()))))
+           ((mail.Categories == null) && ((gServerStatus == 0) && (gReceivedTime.ToString() == mail.ReceivedTime.ToString()))))
         {
           objBAL.WriteToLog(DateTime.Now.ToString() + " : Checking Rule");
           
           string senderMailID = string.Empty;
           //If mail is from Exchange server
           if (mail.SenderEmailAddress.StartsWith("/O"))
-            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.EntryID).GetExchangeUser())).PrimarySmtpAddress;
+            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
           else
             senderMailID = mail.SenderEmailAddress;
 
