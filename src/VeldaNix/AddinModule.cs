@@ -258,10 +258,11 @@ namespace VeldaNix
 
             objBAL.WriteToLog(DateTime.Now.ToString() + " : Going for Flag Update");
             // gType is read again after ProcessMail because ProcessMail can leave it unchanged
-            // only if nothing else sets it; green marks a candidate mail, blue a contact mail.
-            if (gType == 0)
+            // only if nothing else sets it; green marks a candidate mail, blue a contact mail. A mail
+            // whose comment was not added (gServerStatus still 0) stays untagged.
+            if ((gServerStatus == 1) && (gType == 0))
               SetFlag(mail, "Green");
-            else
+            else if (gServerStatus == 1)
               SetFlag(mail, "Blue");            
           }
         }
@@ -301,9 +302,9 @@ namespace VeldaNix
               ProcessMail(mail);
 
               objBAL.WriteToLog(DateTime.Now.ToString() + " : Going for Flag Update");
-              if (gType == 0)                
+              if ((gServerStatus == 1) && (gType == 0))                
                 SetFlag(mail, "Green");
-              else                
+              else if (gServerStatus == 1)                
                 SetFlag(mail, "Blue");              
             }                        
           }
@@ -877,9 +878,9 @@ namespace VeldaNix
           ProcessMail(mail);
 
           objBAL.WriteToLog(DateTime.Now.ToString() + " : Going for Flag Update");
-          if (gType == 0)
+          if ((gServerStatus == 1) && (gType == 0))
             SetFlag(mail, "Green");
-          else
+          else if (gServerStatus == 1)
             SetFlag(mail, "Blue");
         }
       }
@@ -929,9 +930,9 @@ namespace VeldaNix
           ProcessMail(mail);
 
           objBAL.WriteToLog(DateTime.Now.ToString() + " : Going for Flag Update");
-          if (gType == 0)
+          if ((gServerStatus == 1) && (gType == 0))
             SetFlag(mail, "Green");
-          else
+          else if (gServerStatus == 1)
             SetFlag(mail, "Blue");
         }
       }

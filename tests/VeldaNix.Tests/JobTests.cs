@@ -170,7 +170,7 @@ namespace VeldaNix.Tests
         }
 
         [Fact]
-        public void AWrongPasswordGetsNoCommentAndTheFailedUploadIsLogged()
+        public void AWrongPasswordGetsNoCommentLeavesTheMailUntaggedAndIsLogged()
         {
             using (AddinSession session = new AddinSession("wrong"))
             {
@@ -178,6 +178,8 @@ namespace VeldaNix.Tests
 
                 Assert.Empty(session.Record("piet.jansen@example.com").Elements());
                 Assert.Empty(session.Record("marc@acme.example").Elements());
+                Assert.Null(session.Mail("Certificates").Categories);
+                Assert.Null(session.Mail("Night shift confirmed").Categories);
                 Assert.Contains("Exception on getSenderStatus Function", session.Log());
             }
         }
