@@ -600,6 +600,8 @@ namespace VeldaNix
       
       // Now read the WSDL file describing a service.
       System.Web.Services.Description.ServiceDescription description = System.Web.Services.Description.ServiceDescription.Read(stream);
+      stream.Close();
+      client.Dispose();
 
       ///// LOAD THE DOM /////////
       
@@ -623,9 +625,9 @@ namespace VeldaNix
       // that uses the service.
       System.Web.Services.Description.ServiceDescriptionImportWarnings warning = importer.Import(nmspace, unit);
       
-      // The proxy is only compiled and wsvcClass only assigned when the import reports no
-      // warnings.
-      if (warning == 0)
+      // The proxy is only compiled and wsvcClass only assigned when the import generated code;
+      // other warnings, such as ignored optional extensions, still give a usable proxy.
+      if ((warning & System.Web.Services.Description.ServiceDescriptionImportWarnings.NoCodeGenerated) == 0)
       {
         // Generate the proxy code in C#.
         System.CodeDom.Compiler.CodeDomProvider provider1 = System.CodeDom.Compiler.CodeDomProvider.CreateProvider("CSharp");
@@ -638,22 +640,6 @@ namespace VeldaNix
         System.CodeDom.Compiler.CompilerResults results = provider1.CompileAssemblyFromDom(parms, unit);
         
         // Check For Errors
-        System.Type objTypetemp = null;
-        // The compiled assembly is read before the error check, so a failed compile can throw here
-        // rather than at the error branch.
-        System.Type[] aa = results.CompiledAssembly.GetTypes();
-        
-        foreach (System.Type bb in aa)
-        {
-          // The proxy class is the one deriving from SoapHttpClientProtocol; if several do, the
-          // last one found is used.
-          if (bb.BaseType == typeof(System.Web.Services.Protocols.SoapHttpClientProtocol))
-          {
-            System.Console.WriteLine(bb.ToString());
-            objTypetemp = bb;
-          }
-        }
-        
         if (results.Errors.Count > 0)
         {
           foreach (System.CodeDom.Compiler.CompilerError oops in results.Errors)
@@ -665,6 +651,20 @@ namespace VeldaNix
           // Compiler errors go to the debug output only; the caller receives this general
           // exception.
           throw new System.Exception("Compile Error Occured calling webservice. Check Debug ouput window.");
+        }
+        
+        System.Type objTypetemp = null;
+        System.Type[] aa = results.CompiledAssembly.GetTypes();
+        
+        foreach (System.Type bb in aa)
+        {
+          // The proxy class is the one deriving from SoapHttpClientProtocol; if several do, the
+          // last one found is used.
+          if (bb.BaseType == typeof(System.Web.Services.Protocols.SoapHttpClientProtocol))
+          {
+            System.Console.WriteLine(bb.ToString());
+            objTypetemp = bb;
+          }
         }
         
         wsvcClass = results.CompiledAssembly.CreateInstance(objTypetemp.ToString());
