@@ -207,8 +207,7 @@ namespace VeldaNix
       {
         // The whole EntryIDCollection is passed as one entry ID, so this handler expects a single
         // ID per event.
-        Microsoft.Office.Interop.Outlook.MailItem mail = (Microsoft.Office.Interop.Outlook.MailItem)((Microsoft.Office.Interop.Outlook._NameSpace)
-                          app.Session).GetItemFromID(EntryIDCollection, null);
+        Microsoft.Office.Interop.Outlook.MailItem mail = (Microsoft.Office.Interop.Outlook.MailItem)app.Session.GetItemFromID(EntryIDCollection, null);
         string entryID = mail.EntryID;
         string subject = mail.Subject;
         
@@ -216,12 +215,11 @@ namespace VeldaNix
         
         //If mail is from Exchange server
         if (mail.SenderEmailAddress.StartsWith("/O"))
-          senderEmail = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
+          senderEmail = app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser().PrimarySmtpAddress;
         else
           senderEmail = mail.SenderEmailAddress;
 
-        DateTime RecievedTime = mail.ReceivedTime;
-        string dateTime = RecievedTime.ToString();
+        string dateTime = mail.ReceivedTime.ToString();
 
         objBAL.WriteToLog(currDateTime + " : New Mail Event Fired - " + subject + System.Environment.NewLine +
                           currDateTime + " : Calling searchCandidate web-service function, Email : " + senderEmail);
@@ -349,14 +347,13 @@ namespace VeldaNix
             string sender = string.Empty;
             //If mail is from Exchange server
             if (mailItem.SenderEmailAddress.StartsWith("/O"))
-              sender = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mailItem.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
+              sender = app.Session.GetAddressEntryFromID(mailItem.Sender.ID).GetExchangeUser().PrimarySmtpAddress;
             else
               sender = mailItem.SenderEmailAddress;
 
             string subject = mailItem.Subject;
             string comments = string.Empty;
-            DateTime RecievedTime = mailItem.ReceivedTime;
-            string dateTime = RecievedTime.ToString();
+            string dateTime = mailItem.ReceivedTime.ToString();
 
             objBAL.WriteToLog(dtStamp + " : Processing Current Mail (Sender - " + sender + ", Subject - " + subject + ", DateReceived - " + dateTime + ")");
 
@@ -715,8 +712,6 @@ namespace VeldaNix
       // effect without a restart.
       objConfigParams = GetConfigParms();
 
-      Flag objFlag = new Flag();
-    
       Microsoft.Office.Interop.Outlook.Explorer explorer = app.ActiveExplorer();
 
       if (explorer.Selection.Count > 0)
@@ -728,11 +723,9 @@ namespace VeldaNix
           //Check whether mail is from Exchange server
           string senderMailID = string.Empty;
           if (mItem.SenderEmailAddress.StartsWith("/O"))
-            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mItem.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
+            senderMailID = app.Session.GetAddressEntryFromID(mItem.Sender.ID).GetExchangeUser().PrimarySmtpAddress;
           else
             senderMailID = mItem.SenderEmailAddress;
-
-          string entryID = mItem.EntryID;
 
           string message = string.Empty;
           
@@ -865,8 +858,7 @@ namespace VeldaNix
       //Last resort
       if (status)
       {
-        Microsoft.Office.Interop.Outlook.MailItem mail = (Microsoft.Office.Interop.Outlook.MailItem)((Microsoft.Office.Interop.Outlook._NameSpace)
-        app.Session).GetItemFromID(entryID, null);
+        Microsoft.Office.Interop.Outlook.MailItem mail = (Microsoft.Office.Interop.Outlook.MailItem)app.Session.GetItemFromID(entryID, null);
         // Sent and junk mail, mails with no body, mails already tagged and runs where the shared
         // status is already 1 are all skipped.
         if ((mail.Body != null) && (((Microsoft.Office.Interop.Outlook.MAPIFolder)mail.Parent).Name != "Sent Items") &&
@@ -902,7 +894,7 @@ namespace VeldaNix
           string senderMailID = string.Empty;
           //If mail is from Exchange server
           if (mail.SenderEmailAddress.StartsWith("/O"))
-            senderMailID = ((Microsoft.Office.Interop.Outlook._ExchangeUser)(app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser())).PrimarySmtpAddress;
+            senderMailID = app.Session.GetAddressEntryFromID(mail.Sender.ID).GetExchangeUser().PrimarySmtpAddress;
           else
             senderMailID = mail.SenderEmailAddress;
 

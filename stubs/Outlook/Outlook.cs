@@ -81,12 +81,7 @@ namespace Microsoft.Office.Interop.Outlook
         internal void RaiseNewMailEx(string entryID) { NewMailEx?.Invoke(entryID); }
     }
 
-    public interface _NameSpace
-    {
-        object GetItemFromID(string EntryIDItem, object EntryIDStore);
-    }
-
-    public class NameSpace : _NameSpace
+    public class NameSpace
     {
         internal readonly List<AddressEntry> AddressEntries = new List<AddressEntry>();
         internal readonly List<MailItem> Incoming = new List<MailItem>();
@@ -214,12 +209,7 @@ namespace Microsoft.Office.Interop.Outlook
         public ExchangeUser GetExchangeUser() { return User; }
     }
 
-    public interface _ExchangeUser
-    {
-        string PrimarySmtpAddress { get; }
-    }
-
-    public class ExchangeUser : _ExchangeUser
+    public class ExchangeUser
     {
         public string PrimarySmtpAddress { get; internal set; }
     }
