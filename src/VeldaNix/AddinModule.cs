@@ -243,7 +243,7 @@ namespace VeldaNix
             
             // Queued with type 0 (candidate) and server status 0, which is what the timer looks
             // for.
-            CreateXmlNode(entryID, senderEmail, subject, dateTime, 0, value, 0, 0);
+            AddMailToList(entryID, senderEmail, subject, dateTime, 0, value, 0, 0);
           }
           else
           {
@@ -287,7 +287,7 @@ namespace VeldaNix
               objBAL.WriteToLog(DateTime.Now.ToString() + " : Current Mail is under Rule");
 
               // Queued with type 1 (contact) and the company ID so the timer can restore gCompId.
-              CreateXmlNode(entryID, senderEmail, subject, dateTime, 1, contactPersonID, companyID, 0);
+              AddMailToList(entryID, senderEmail, subject, dateTime, 1, contactPersonID, companyID, 0);
             }
             else
             {
@@ -386,7 +386,7 @@ namespace VeldaNix
               {
                 // The queue entry is found by sender, subject and a received time within one
                 // minute, not by entry ID.
-                DeleteXmlNode(sender, mailItem.Subject, mailItem.ReceivedTime);
+                MarkMailProcessed(sender, mailItem.Subject, mailItem.ReceivedTime);
 
                 objBAL.WriteToLog(dtStamp + " : addComment web-service function returns as " + value);
 
@@ -441,7 +441,7 @@ namespace VeldaNix
 
               if (value)
               {
-                DeleteXmlNode(sender, mailItem.Subject, mailItem.ReceivedTime);
+                MarkMailProcessed(sender, mailItem.Subject, mailItem.ReceivedTime);
 
                 objBAL.WriteToLog(dtStamp + " : addComment web-service function returns as " + value);
 
@@ -498,7 +498,7 @@ namespace VeldaNix
     }
 
     /// <summary>
-    /// Checks whether the mail already exist in the XML node or not
+    /// Checks whether the mail already exist in the list or not
     /// </summary>
     /// <param name="senderEmail"></param>
     /// <param name="subject"></param>
@@ -530,7 +530,7 @@ namespace VeldaNix
     }
 
     /// <summary>
-    /// Appends mail to the XML node
+    /// Appends mail to the list
     /// </summary>
     /// <param name="entryID"></param>
     /// <param name="senderEmail"></param>
@@ -540,7 +540,7 @@ namespace VeldaNix
     /// <param name="id"></param>
     /// <param name="compID"></param>
     /// <param name="serverStatus"></param>
-    private void CreateXmlNode(string entryID, string senderEmail, string subject, string datetime,
+    private void AddMailToList(string entryID, string senderEmail, string subject, string datetime,
       int type, int id, int compID, int serverStatus)
     {
       // The queue lives only in memory; entries are lost when Outlook closes.
@@ -650,21 +650,21 @@ namespace VeldaNix
           throw new System.Exception("Compile Error Occured calling webservice. Check Debug ouput window.");
         }
         
-        System.Type objTypetemp = null;
-        System.Type[] aa = results.CompiledAssembly.GetTypes();
+        System.Type proxyType = null;
+        System.Type[] compiledTypes = results.CompiledAssembly.GetTypes();
         
-        foreach (System.Type bb in aa)
+        foreach (System.Type compiledType in compiledTypes)
         {
           // The proxy class is the one deriving from SoapHttpClientProtocol; if several do, the
           // last one found is used.
-          if (bb.BaseType == typeof(System.Web.Services.Protocols.SoapHttpClientProtocol))
+          if (compiledType.BaseType == typeof(System.Web.Services.Protocols.SoapHttpClientProtocol))
           {
-            System.Console.WriteLine(bb.ToString());
-            objTypetemp = bb;
+            System.Console.WriteLine(compiledType.ToString());
+            proxyType = compiledType;
           }
         }
         
-        wsvcClass = results.CompiledAssembly.CreateInstance(objTypetemp.ToString());
+        wsvcClass = results.CompiledAssembly.CreateInstance(proxyType.ToString());
       }
     }
 
@@ -832,7 +832,7 @@ namespace VeldaNix
       // The search window runs from the day before to two days after the received date, compared
       // as short date strings. Apostrophes are doubled because the subject and sender are placed
       // inside quoted DASL literals.
-      string strFIlter = "(urn:schemas:httpmail:datereceived >= '" + receivedTime.AddDays(-1).ToShortDateString() +
+      string strFilter = "(urn:schemas:httpmail:datereceived >= '" + receivedTime.AddDays(-1).ToShortDateString() +
                          "' And urn:schemas:httpmail:datereceived <= '" + receivedTime.AddDays(2).ToShortDateString() +
                          "' And urn:schemas:httpmail:subject Like '" + (subject ?? string.Empty).Replace("'", "''") +
                          "' And urn:schemas:httpmail:fromemail Like '" + (sender ?? string.Empty).Replace("'", "''") +
@@ -845,7 +845,7 @@ namespace VeldaNix
         try
         {
           string folderPath = "'" + folder.FolderPath + "'";
-          app.AdvancedSearch(folderPath, strFIlter, true, null);
+          app.AdvancedSearch(folderPath, strFilter, true, null);
         }
         catch (Exception)
         {
@@ -944,7 +944,7 @@ namespace VeldaNix
       {
         try
         {
-          if (boolMatch(s.GetRules(), email, name))
+          if (RulesMatch(s.GetRules(), email, name))
           {
             status = true;
             break;
@@ -956,7 +956,7 @@ namespace VeldaNix
       return status;
     }
 
-    private bool boolMatch(Microsoft.Office.Interop.Outlook.Rules rules, string email, string name)
+    private bool RulesMatch(Microsoft.Office.Interop.Outlook.Rules rules, string email, string name)
     {
       bool status = false;
 
@@ -1022,12 +1022,12 @@ namespace VeldaNix
     }
 
     /// <summary>
-    /// Marks the XML node as serverstatus 1 in XML node
+    /// Marks the mail as serverstatus 1 in the list
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="subject"></param>
     /// <param name="receivedTime"></param>
-    private void DeleteXmlNode(string sender, string subject, DateTime receivedTime)
+    private void MarkMailProcessed(string sender, string subject, DateTime receivedTime)
     {
       try
       {
@@ -1052,16 +1052,16 @@ namespace VeldaNix
     }
 
     /// <summary>
-    /// Deletes the node, if the node is successfully processed
+    /// Deletes the mail from the list, if it is successfully processed
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="subject"></param>
     /// <param name="receivedTime"></param>
-    private void DeleteXmlNodeMain(string sender, string subject, DateTime receivedTime)
+    private void DeleteMailFromList(string sender, string subject, DateTime receivedTime)
     {
       try
       {
-        // Unlike DeleteXmlNode, this removes the first match whatever its status.
+        // Unlike MarkMailProcessed, this removes the first match whatever its status.
         var lstMailNew = lstMail.Where(items => items.Sender == sender &&
                                                 items.Subject == subject &&
                                                 (Convert.ToDateTime(items.ReceivedTime) >= receivedTime.AddMinutes(-1) &&
