@@ -7,33 +7,33 @@ namespace VeldaNix
     public class SenderExist
     {
 
-        private bool _bSE;
-        private bool _bSF;
-        private bool _bSC;
-        private bool _bSP;
+        private bool _bSuccess;
+        private bool _bFailure;
+        private bool _bCandidate;
+        private bool _bContact;
 
         public bool Success
         {
-            get { return _bSE; }
-            set { _bSE = value;  }
+            get { return _bSuccess; }
+            set { _bSuccess = value;  }
         }
 
         public bool Failure
         {
-            get { return _bSF; }
-            set { _bSF = value; }
+            get { return _bFailure; }
+            set { _bFailure = value; }
         }
 
         public bool Candidate
         {
-            get { return _bSC; }
-            set { _bSC = value; }
+            get { return _bCandidate; }
+            set { _bCandidate = value; }
         }
 
         public bool Contact
         {
-            get { return _bSP; }
-            set { _bSP = value; }
+            get { return _bContact; }
+            set { _bContact = value; }
         }
 
     }
