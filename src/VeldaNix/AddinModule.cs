@@ -182,8 +182,8 @@ namespace VeldaNix
 
     private void ButtonsEnable(bool enableStatus)
     {
-      // Buttons are located by caption on the "standard" command bar, so renaming a caption breaks
-      // this lookup silently (null is skipped).
+      // Buttons are located by Tag on the "standard" command bar, so changing a tag breaks this
+      // lookup silently (null is skipped).
       Microsoft.Office.Core.CommandBarButton btn = (Microsoft.Office.Core.CommandBarButton)
             app.ActiveExplorer().CommandBars["standard"].FindControl(Type.Missing, Type.Missing, "Add/Update Candidate", Type.Missing, Type.Missing);
       if (btn != null)
@@ -255,9 +255,8 @@ namespace VeldaNix
             ProcessMail(mail);
 
             objBAL.WriteToLog(DateTime.Now.ToString() + " : Going for Flag Update");
-            // gType is read again after ProcessMail because ProcessMail can leave it unchanged
-            // only if nothing else sets it; green marks a candidate mail, blue a contact mail. A mail
-            // whose comment was not added (gServerStatus still 0) stays untagged.
+            // Green marks a candidate mail, blue a contact mail. A mail whose comment was not added
+            // (gServerStatus still 0) stays untagged.
             if ((gServerStatus == 1) && (gType == 0))
               SetFlag(mail, "Green");
             else if (gServerStatus == 1)
@@ -511,7 +510,7 @@ namespace VeldaNix
       try
       {
         // Received times match within one minute either side: a mail received 10:00:30 matches
-        // queue entries from 10:59:30 of the previous minute, that is 09:59:30, up to 10:01:30.
+        // queue entries from 09:59:30 up to 10:01:30.
         // Stored times are strings, so an unparsable one throws and the method returns false.
         var lstMailNew = lstMail.Where(items => items.Sender == senderEmail &&
                                          items.Subject == subject &&
